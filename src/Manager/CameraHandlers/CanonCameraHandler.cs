@@ -70,11 +70,10 @@ namespace Manager.CameraHandlers
                 // description is applied to that style.
                 MainCamera.SetSetting(EOSDigital.SDK.PropertyID.PictureStyleDesc, PictureStyleDesc);
 
-                // Image quality is fixed to Small2Jpeg; the ImageQualityMode argument is not read
-                // here.
+                // Image quality is matched by enum member name, as white balance is below.
                 foreach (var metod in Enum.GetValues(typeof(EOSDigital.SDK.ImageQuality)))
                 {
-                    if (metod.ToString() == "Small2Jpeg")
+                    if (metod.ToString() == ImageQualityMode)
                     {
                         MainCamera.SetSetting(EOSDigital.SDK.PropertyID.ImageQuality, (int)metod);
                         break;

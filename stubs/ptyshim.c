@@ -1,0 +1,22 @@
+/* LD_PRELOAD shim for the stand-in Uno: lets the modem-line ioctls (RTS, DTR) succeed on a
+ * pseudo-terminal, where they fail, so that Mono's SerialPort can open one. */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <stdarg.h>
+#include <sys/ioctl.h>
+
+int ioctl(int fd, unsigned long request, ...)
+{
+    static int (*real)(int, unsigned long, void *);
+    va_list args;
+    va_start(args, request);
+    void *arg = va_arg(args, void *);
+    va_end(args);
+    if (!real) real = (int (*)(int, unsigned long, void *))dlsym(RTLD_NEXT, "ioctl");
+    int result = real(fd, request, arg);
+    if (result < 0 && (request == TIOCMGET || request == TIOCMSET || request == TIOCMBIS || request == TIOCMBIC)) {
+        if (request == TIOCMGET) *(int *)arg = 0;
+        return 0;
+    }
+    return result;
+}
