@@ -151,18 +151,15 @@ namespace DirectShowLib
 
     public enum VideoProcAmpFlags { Auto = 1, Manual = 2 }
 
-    // The webcam's filter: keeps each value it is set to and writes it to the console.
+    // The webcam's filter: writes each value it is given to the console.
     public class WebcamFilter : IBaseFilter, IAMCameraControl, IAMVideoProcAmp
     {
-        public Dictionary<string, int> Values { get; } = new Dictionary<string, int>();
-
         public int Set(CameraControlProperty property, int value, CameraControlFlags flags) => Keep(property.ToString(), value, flags.ToString());
 
         public int Set(VideoProcAmpProperty property, int value, VideoProcAmpFlags flags) => Keep(property.ToString(), value, flags.ToString());
 
         private int Keep(string property, int value, string flags)
         {
-            Values[property] = value;
             Console.WriteLine($"{property} = {value} ({flags})");
             return 0;
         }

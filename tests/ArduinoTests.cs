@@ -2,6 +2,7 @@ using Manager.ArduinoHandlers;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -48,11 +49,13 @@ namespace Manager.Tests
         }
 
         [Fact]
-        public void LoadHexWithoutPortFails()
+        public void LoadHexAndSendWithoutABoardFail()
         {
             ArduinoHandler.ArduinoPort = "";
+            typeof(ArduinoHandler).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
             Assert.Equal("Arduino bulunamadı", ArduinoHandler.LoadHex().Message);
+            Assert.False(ArduinoHandler.Send(new List<Tuple<int, int>>()).Success);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Manager.Tests
             EdsGetPropertyData(canon.MainCamera.Reference, PropertyID.PictureStyleDesc, 0, 32, out PictureStyleDesc desc);
             Assert.Equal(new[] { 3, 1, -1, 2 }, new[] { desc.Sharpness, desc.Contrast, desc.Saturation, desc.ColorTone });
 
-            canon.Settings("Tv", "5.7", "ISO 100", "Cloudy", "-1", "SmallFineJpeg", "0,0,0,0");
+            Assert.Equal("Bilinmeyen değer: 5.7", canon.Settings("Tv", "5.7", "ISO 100", "Cloudy", "-1", "SmallFineJpeg", "0,0,0,0").Message);
 
             Assert.Equal(new[] { 0x48, 1, 0x30, 0x03, 0x0013FF0F, 1 }, Properties(PropertyID.ISO, PropertyID.AEModeSelect, PropertyID.Av,
                 PropertyID.ExposureCompensation, PropertyID.ImageQuality, PropertyID.WhiteBalance));

@@ -161,16 +161,9 @@ namespace EOSDigital.SDK
         ReadWrite = 2,
     }
 
-    /// <summary>
-    /// SDK result codes; every SDK call answers one of these.
-    /// </summary>
     public enum ErrorCode : int
     {
         OK = 0,
-        INTERNAL_ERROR = 0x02,
-        INVALID_PARAMETER = 0x60,
-        INVALID_HANDLE = 0x61,
-        SESSION_NOT_OPEN = 0x2003,
         OBJECT_NOTREADY = 0xA102,
     }
 

@@ -43,7 +43,7 @@ namespace Manager.ArduinoHandlers
             }
 
             // This fallback finds CH340 USB-serial adapters by device name. In that case
-            // _connection stays null, so Send will do nothing until Firmata answers.
+            // _connection stays null, so Send fails until Firmata answers.
             try
             {
                 using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'"))
@@ -113,8 +113,8 @@ namespace Manager.ArduinoHandlers
             {
                 if (_connection == null)
                 {
-                    // With no Firmata connection this reports success without sending anything.
-                    return new ArduinoResult { Success = true, Message = "" };
+                    // With no Firmata connection nothing can be sent, so this fails.
+                    return new ArduinoResult { Success = false, Message = "Arduino bulunamadı" };
                 }
 
                 _connection.Open();

@@ -19,12 +19,11 @@ namespace Manager.CameraHandlers
         private CanonCameraHandler() { }
 
         /// <summary>
-        /// Applies exposure and style settings in one pass, and any exception is swallowed. If one
-        /// step fails, every later step is skipped without a report, so the order of the calls
-        /// matters.
+        /// Applies exposure and style settings in one pass. If one step fails, every later step is
+        /// skipped and the result reports the error, so the order of the calls matters.
         /// </summary>
         [LogAspect]
-        public void Settings(string AEMode, string AvFNumber, string IsoMode, string WhiteBalanceMode, string ExposureCompMode, string ImageQualityMode, string PictureStyleMode)
+        public CameraHandlerResult Settings(string AEMode, string AvFNumber, string IsoMode, string WhiteBalanceMode, string ExposureCompMode, string ImageQualityMode, string PictureStyleMode)
         {
             try
             {
@@ -90,10 +89,11 @@ namespace Manager.CameraHandlers
                         break;
                     }
                 }
+                return new CameraHandlerResult() { Success = true, Message = "", Data = null };
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                return new CameraHandlerResult() { Success = false, Message = ex.Message, Data = null };
             }
         }
 
@@ -106,7 +106,9 @@ namespace Manager.CameraHandlers
         {
             try
             {
+                var previousAPI = APIHandler;
                 APIHandler = new EOSDigital.API.CanonAPI();
+                previousAPI?.Dispose();
                 var camerasSession = APIHandler.GetCameraList();
 
                 if (camerasSession.Count > 0)
@@ -159,9 +161,9 @@ namespace Manager.CameraHandlers
         {
             try
             {
-                // With no camera connected, this still reports success.
-                if (MainCamera != null)
-                    MainCamera.StartLiveView();
+                if (MainCamera == null)
+                    return new CameraHandlerResult() { Success = false, Message = "Kamera bulunamadı", Data = null };
+                MainCamera.StartLiveView();
 
                 return new CameraHandlerResult() { Success = true, Message = "", Data = null };
             }
@@ -190,8 +192,9 @@ namespace Manager.CameraHandlers
         {
             try
             {
-                if (MainCamera != null)
-                    MainCamera.TakePhotoShutter();
+                if (MainCamera == null)
+                    return new CameraHandlerResult() { Success = false, Message = "Kamera bulunamadı", Data = null };
+                MainCamera.TakePhotoShutter();
                 return new CameraHandlerResult() { Success = true, Message = "", Data = null };
             }
             catch (Exception ex)

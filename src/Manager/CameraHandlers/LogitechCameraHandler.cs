@@ -267,6 +267,9 @@ namespace Manager.CameraHandlers
                 OnFrameReceived?.Invoke(forAnalysis);
 
                 Debug.WriteLine($"Frame: {forAnalysis.Width}x{forAnalysis.Height} - {forAnalysis.PixelFormat}");
+
+                if (OnFrameReceived == null)
+                    forAnalysis.Dispose();
             }
             catch (Exception ex)
             {
