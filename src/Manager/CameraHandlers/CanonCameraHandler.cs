@@ -38,11 +38,11 @@ namespace Manager.CameraHandlers
                 // The enum is searched by name rather than cast directly, so the value that is set
                 // is whatever member is named "OneShot". If no member has that name, nothing is
                 // set.
-                foreach (var metod in Enum.GetValues(typeof(EOSDigital.SDK.AFMode)))
+                foreach (var value in Enum.GetValues(typeof(EOSDigital.SDK.AFMode)))
                 {
-                    if (metod.ToString() == "OneShot")
+                    if (value.ToString() == "OneShot")
                     {
-                        MainCamera.SetSetting(EOSDigital.SDK.PropertyID.AFMode, (int)metod);
+                        MainCamera.SetSetting(EOSDigital.SDK.PropertyID.AFMode, (int)value);
                         break;
                     }
                 }
@@ -57,11 +57,11 @@ namespace Manager.CameraHandlers
                     Saturation = Convert.ToInt32(PictureStyleMode.Split(',')[2]),
                     ColorTone = Convert.ToInt32(PictureStyleMode.Split(',')[3])
                 };
-                foreach (var metod in Enum.GetValues(typeof(EOSDigital.SDK.PictureStyle)))
+                foreach (var value in Enum.GetValues(typeof(EOSDigital.SDK.PictureStyle)))
                 {
-                    if (metod.ToString() == "Standard")
+                    if (value.ToString() == "Standard")
                     {
-                        MainCamera.SetSetting(EOSDigital.SDK.PropertyID.PictureStyle, (int)metod);
+                        MainCamera.SetSetting(EOSDigital.SDK.PropertyID.PictureStyle, (int)value);
                         break;
                     }
                 }
@@ -70,22 +70,22 @@ namespace Manager.CameraHandlers
                 MainCamera.SetSetting(EOSDigital.SDK.PropertyID.PictureStyleDesc, PictureStyleDesc);
 
                 // Image quality is matched by enum member name, as white balance is below.
-                foreach (var metod in Enum.GetValues(typeof(EOSDigital.SDK.ImageQuality)))
+                foreach (var value in Enum.GetValues(typeof(EOSDigital.SDK.ImageQuality)))
                 {
-                    if (metod.ToString() == ImageQualityMode)
+                    if (value.ToString() == ImageQualityMode)
                     {
-                        MainCamera.SetSetting(EOSDigital.SDK.PropertyID.ImageQuality, (int)metod);
+                        MainCamera.SetSetting(EOSDigital.SDK.PropertyID.ImageQuality, (int)value);
                         break;
                     }
                 }
 
                 // White balance is matched by enum member name, so WhiteBalanceMode must equal a
                 // member name exactly, including case.
-                foreach (var metod in Enum.GetValues(typeof(EOSDigital.SDK.WhiteBalance)))
+                foreach (var value in Enum.GetValues(typeof(EOSDigital.SDK.WhiteBalance)))
                 {
-                    if (metod.ToString() == WhiteBalanceMode)
+                    if (value.ToString() == WhiteBalanceMode)
                     {
-                        MainCamera.SetSetting(EOSDigital.SDK.PropertyID.WhiteBalance, (int)metod);
+                        MainCamera.SetSetting(EOSDigital.SDK.PropertyID.WhiteBalance, (int)value);
                         break;
                     }
                 }
@@ -109,16 +109,16 @@ namespace Manager.CameraHandlers
                 var previousAPI = APIHandler;
                 APIHandler = new EOSDigital.API.CanonAPI();
                 previousAPI?.Dispose();
-                var camerasSession = APIHandler.GetCameraList();
+                var cameras = APIHandler.GetCameraList();
 
-                if (camerasSession.Count > 0)
+                if (cameras.Count > 0)
                 {
                     // Closes any earlier session before MainCamera is replaced, so the old camera
                     // is not left with a session open.
                     if (MainCamera?.SessionOpen == true)
                         MainCamera.CloseSession();
 
-                    MainCamera = camerasSession[0];
+                    MainCamera = cameras[0];
                     MainCamera.OpenSession();
                     // Saving to Host makes shots go to this computer instead of the card.
                     // SetCapacity reports free space to the camera; without it the camera can
