@@ -124,7 +124,7 @@ namespace Manager.ArduinoHandlers
                         session.SetDigitalPinMode(pin.Item1, Solid.Arduino.Firmata.PinMode.PwmOutput);
 
                     foreach (var pin in pins)
-                        session.SetDigitalPin(pin.Item1, (long)pin.Item2);
+                        session.SetDigitalPin(pin.Item1, pin.Item2);
                 }
                 _connection.Close();
 
