@@ -154,11 +154,11 @@ namespace DirectShowLib
     // The webcam's filter: writes each value it is given to the console.
     public class WebcamFilter : IBaseFilter, IAMCameraControl, IAMVideoProcAmp
     {
-        public int Set(CameraControlProperty property, int value, CameraControlFlags flags) => Keep(property.ToString(), value, flags.ToString());
+        public int Set(CameraControlProperty property, int value, CameraControlFlags flags) => Print(property.ToString(), value, flags.ToString());
 
-        public int Set(VideoProcAmpProperty property, int value, VideoProcAmpFlags flags) => Keep(property.ToString(), value, flags.ToString());
+        public int Set(VideoProcAmpProperty property, int value, VideoProcAmpFlags flags) => Print(property.ToString(), value, flags.ToString());
 
-        private int Keep(string property, int value, string flags)
+        private int Print(string property, int value, string flags)
         {
             Console.WriteLine($"{property} = {value} ({flags})");
             return 0;
